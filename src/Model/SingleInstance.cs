@@ -1,0 +1,60 @@
+using CaptureAndTray.Utils;
+using System.Runtime.Serialization.Json;
+using System.Threading;
+using System.Windows;
+using System.Windows.Input;
+using System.Xml.Serialization;
+
+namespace CaptureAndTray.Model
+{
+    public class SingleInstance
+    {
+        private static object _commandParameter;
+
+        public static bool Register(string name, ICommand command, object commandParameter)
+        {
+            _commandParameter = commandParameter;
+
+            EventWaitHandle eventWaitHandle = null;
+
+            string eventName = name;
+            bool createdNew = false;
+
+            try
+            {
+                eventWaitHandle = EventWaitHandle.OpenExisting(eventName);
+            }
+            catch
+            {
+                // application runs for the first time
+                createdNew = true;
+            }
+
+            if(createdNew)
+            {
+                eventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset, eventName);
+
+                ThreadPool.RegisterWaitForSingleObject(eventWaitHandle, WaitOrTimerCallback, command, -1, false);
+
+                eventWaitHandle.Close();
+            }
+            else
+            {
+                eventWaitHandle.Set();
+            }
+
+            return createdNew;
+        }
+
+        private static void WaitOrTimerCallback(object command, bool timedOut)
+        {
+            if (command != null)
+            {
+                if (((ICommand)command).CanExecute(_commandParameter))
+                {
+                    ((ICommand)command).Execute(_commandParameter);
+                }
+            }
+        }
+    }
+}
