@@ -77,8 +77,8 @@ namespace CaptureAndTray.Server
 
                     System.Drawing.Image img = (System.Drawing.Bitmap)new System.Drawing.ImageConverter().ConvertFrom(bytes);
 
-                    this.SaveScreenshotToDisc(img);
-                    this.StartSchirmfotoApplication();
+                    SaveScreenshotToDisc(img);
+                    StartSchirmfotoApplication();
                     
                     HttpListenerResponse response = context.Response;
                     response.StatusCode = (int)HttpStatusCode.OK;
@@ -99,7 +99,7 @@ namespace CaptureAndTray.Server
             }
         }
 
-        private void SaveScreenshotToDisc(System.Drawing.Image img)
+        internal static void SaveScreenshotToDisc(System.Drawing.Image img)
         {
             Random rnd = new Random();
 
@@ -132,7 +132,7 @@ namespace CaptureAndTray.Server
             }
         }
 
-        private void StartSchirmfotoApplication()
+        internal static void StartSchirmfotoApplication()
         {
             try
             {

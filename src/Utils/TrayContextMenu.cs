@@ -26,6 +26,14 @@ namespace CaptureAndTray.Utils
 
         public static TrayContextMenu MenuInstance = null;
 
+        /// <summary>
+        /// The camera icon window.
+        /// </summary>
+        private static CameraWindow CameraWindowHandler
+        {
+            get { return C.CameraInstance; }
+        }
+
         public IntPtr hwnd_parent;
         private static IntPtr _previousHandle = IntPtr.Zero;
         private static IntPtr _previousToLastHandle = IntPtr.Zero;
@@ -59,6 +67,12 @@ namespace CaptureAndTray.Utils
         [DllImport("user32.dll", SetLastError = true)]
         static extern IntPtr FindWindowEx(IntPtr parentHandle, IntPtr childAfter, string className, string windowTitle);
 
+        [DllImport("user32.dll")]
+        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint processId);
+
+        [DllImport("user32.dll")]
+        private static extern bool IsWindow(IntPtr hWnd);
+
         public TrayContextMenu()
         {
             MenuInstance = this;
@@ -90,6 +104,51 @@ namespace CaptureAndTray.Utils
             _captureSpecificDisplayItem.Click += new System.EventHandler(_captureSpecificDisplayItem_Click);
             _captureCustomAreaItem.Click += new System.EventHandler(_captureCustomAreaItem_Click);
             _captureFreehandAreaItem.Click += new System.EventHandler(_captureFreehandAreaItem_Click);
+
+            FindSystemWindowsHandles();
+            _timer = new System.Threading.Timer(TrackForegroundWindow, null, 200, 200);
+        }
+
+        /// <summary>
+        /// Keeps the last two foreground windows that are neither the system's nor this program's.
+        /// </summary>
+        private void TrackForegroundWindow(object state)
+        {
+            try
+            {
+                IntPtr handle = GetForegroundWindow();
+                uint processId;
+                GetWindowThreadProcessId(handle, out processId);
+                if (handle == _previousHandle || processId == System.Diagnostics.Process.GetCurrentProcess().Id ||
+                    Array.IndexOf(new[] { IntPtr.Zero, taskBarWnd, taskBarExWnd, trayNotifyWnd, sysPagerWnd, toolbarWnd, systemWnd, desktopWnd, startWnd, dialogWnd }, handle) >= 0)
+                {
+                    return;
+                }
+                _previousToLastHandle = _previousHandle;
+                _previousHandle = handle;
+            }
+            catch (Exception ex)
+            {
+                _timer.Change(Timeout.Infinite, Timeout.Infinite);
+                G.log(@"Foreground window cannot be tracked! " + ex);
+            }
+        }
+
+        /// <summary>
+        /// The window to capture: the tracked one, brought to the front, or else the foreground window.
+        /// </summary>
+        public IntPtr GetWindowToCapture(bool previousWindow)
+        {
+            if (!previousWindow)
+            {
+                return GetForegroundWindow();
+            }
+            hwnd_parent = IsWindow(_previousHandle) ? _previousHandle : _previousToLastHandle;
+            keybd_event(0x12, 0, 0, UIntPtr.Zero); // a press of Alt lets SetForegroundWindow bring the window to the front
+            keybd_event(0x12, 0, 2, UIntPtr.Zero);
+            SetForegroundWindow(hwnd_parent);
+            Thread.Sleep(200);
+            return hwnd_parent;
         }
 
         public void RefreshCaptions()

@@ -6,7 +6,6 @@ using System.Windows.Media.Animation;
 using AbSettings;
 using CaptureAndTray.Utils;
 using Microsoft.Win32;
-using AbLiteRegistration;
 
 namespace CaptureAndTray.Controls.Forms
 {

@@ -1,0 +1,12 @@
+namespace CaptureAndTray.Utils
+{
+    public enum DefaultCaptureAction
+    {
+        CurrentWindow,
+        AllDisplays,
+        SpecificDisplay,
+        CustomArea,
+        FreehandArea,
+        ScrollablePage
+    }
+}
