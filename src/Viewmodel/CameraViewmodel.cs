@@ -135,30 +135,30 @@ namespace CaptureAndTray.Viewmodel
 
         private void RenderShapedArea(object parameter)
         {
-            var parameters = (List<object>)parameter;
-            PathGeometry shape = ((Geometry)parameters[0]).GetFlattenedPathGeometry();
-            var start = (System.Windows.Point)parameters[1];
-            double dpiX = (double)parameters[2], dpiY = (double)parameters[3];
-
-            // the shape's points in the window, from its start point on, then in screen pixels
-            PathFigure figure = shape.Figures[0];
-            var points = new List<System.Windows.Point> { figure.StartPoint };
-            foreach (PathSegment segment in figure.Segments)
-            {
-                var polyLine = segment as PolyLineSegment;
-                points.AddRange(polyLine != null ? polyLine.Points : new PointCollection { ((LineSegment)segment).Point });
-            }
-            var outline = new GraphicsPath();
-            outline.AddPolygon(points.Select(p => new PointF((float)(start.X + (p.X - figure.StartPoint.X) * dpiX), (float)(start.Y + (p.Y - figure.StartPoint.Y) * dpiY))).ToArray());
-            Rectangle region = Rectangle.Round(outline.GetBounds());
-            outline.Transform(new System.Drawing.Drawing2D.Matrix(1, 0, 0, 1, -region.X, -region.Y));
-
             HandOff(() =>
             {
-                using (outline)
-                using (Bitmap area = ImageTools.CaptureRegion(region))
+                var parameters = (List<object>)parameter;
+                PathGeometry shape = ((Geometry)parameters[0]).GetFlattenedPathGeometry();
+                var start = (System.Windows.Point)parameters[1];
+                double dpiX = (double)parameters[2], dpiY = (double)parameters[3];
+
+                // the shape's points in the window, from its start point on, then in screen pixels
+                PathFigure figure = shape.Figures[0];
+                var points = new List<System.Windows.Point> { figure.StartPoint };
+                foreach (PathSegment segment in figure.Segments)
                 {
-                    return ImageTools.ClipToPath(area, outline, System.Drawing.Color.Transparent);
+                    var polyLine = segment as PolyLineSegment;
+                    points.AddRange(polyLine != null ? polyLine.Points : new PointCollection { ((LineSegment)segment).Point });
+                }
+                using (var outline = new GraphicsPath())
+                {
+                    outline.AddPolygon(points.Select(p => new PointF((float)(start.X + (p.X - figure.StartPoint.X) * dpiX), (float)(start.Y + (p.Y - figure.StartPoint.Y) * dpiY))).ToArray());
+                    Rectangle region = Rectangle.Round(outline.GetBounds());
+                    outline.Transform(new System.Drawing.Drawing2D.Matrix(1, 0, 0, 1, -region.X, -region.Y));
+                    using (Bitmap area = ImageTools.CaptureRegion(region))
+                    {
+                        return ImageTools.ClipToPath(area, outline, System.Drawing.Color.Transparent);
+                    }
                 }
             });
         }
