@@ -37,6 +37,7 @@ namespace CaptureAndTray.Utils
         public IntPtr hwnd_parent;
         private static IntPtr _previousHandle = IntPtr.Zero;
         private static IntPtr _previousToLastHandle = IntPtr.Zero;
+        private static readonly int CurrentProcessId = System.Diagnostics.Process.GetCurrentProcess().Id;
 
         private IntPtr minimizeHook;
         private IntPtr maximizeHook;
@@ -119,7 +120,7 @@ namespace CaptureAndTray.Utils
                 IntPtr handle = GetForegroundWindow();
                 uint processId;
                 GetWindowThreadProcessId(handle, out processId);
-                if (handle == _previousHandle || processId == System.Diagnostics.Process.GetCurrentProcess().Id ||
+                if (handle == _previousHandle || processId == CurrentProcessId ||
                     Array.IndexOf(new[] { IntPtr.Zero, taskBarWnd, taskBarExWnd, trayNotifyWnd, sysPagerWnd, toolbarWnd, systemWnd, desktopWnd, startWnd, dialogWnd }, handle) >= 0)
                 {
                     return;
