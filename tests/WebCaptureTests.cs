@@ -16,10 +16,14 @@ namespace CaptureAndTray.Tests
     {
         private static readonly string WebscreenshotDirectory = Path.Combine(C.ProgramDefaultDirectory, "Webscreenshots");
 
-        private static HttpStatusCode? Post(string body)
+        private static HttpStatusCode? Post(string body, string origin = null)
         {
             var request = (HttpWebRequest)WebRequest.Create("http://localhost:2911/");
             request.Method = "POST";
+            if (origin != null)
+            {
+                request.Headers["Origin"] = origin;
+            }
             request.Timeout = 2000;
             byte[] bytes = Encoding.UTF8.GetBytes(body);
             using (Stream stream = request.GetRequestStream())
@@ -33,9 +37,9 @@ namespace CaptureAndTray.Tests
                     return response.StatusCode;
                 }
             }
-            catch (WebException)
+            catch (WebException e)
             {
-                return null;
+                return (e.Response as HttpWebResponse)?.StatusCode;
             }
         }
 
@@ -61,7 +65,9 @@ namespace CaptureAndTray.Tests
                 image.Save(stream, ImageFormat.Png);
                 base64 = Convert.ToBase64String(stream.ToArray());
             }
-            Assert.Equal(HttpStatusCode.OK, Post("data:image/png;base64," + base64));
+            Assert.Equal(HttpStatusCode.Forbidden, Post("data:image/png;base64," + base64, "https://example.com"));
+            Assert.Equal(before, Webscreenshots());
+            Assert.Equal(HttpStatusCode.OK, Post("data:image/png;base64," + base64, "chrome-extension://abcdefghijklmnop"));
 
             string saved = Webscreenshots().Except(before).Single();
             Assert.EndsWith(".png", saved);

@@ -66,6 +66,15 @@ namespace CaptureAndTray.Server
                 
                 HttpListenerRequest request = context.Request;
 
+                // only the browser extension, not a web page that the browser shows, may post a capture
+                string origin = request.Headers["Origin"];
+                if (origin != null && !origin.StartsWith("chrome-extension://", StringComparison.OrdinalIgnoreCase))
+                {
+                    context.Response.StatusCode = (int)HttpStatusCode.Forbidden;
+                    context.Response.Close();
+                    return;
+                }
+
                 var body = new StreamReader(request.InputStream, request.ContentEncoding).ReadToEnd();
 
                 if (body != null)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace CaptureAndTray.Utils
 {
@@ -9,12 +10,10 @@ namespace CaptureAndTray.Utils
         /// Hook into the SK to keep track of viewmodel property and the seetings keeper
         /// </summary>
         /// <param name="value"></param>
-        public void InvokeSkPropertyChanged(string value)
+        public void InvokeSkPropertyChanged(string value, [CallerMemberName] string propertyName = null)
         {
             try
             {
-                string propertyName = this.GetPropertyName();
-
                 System.Reflection.PropertyInfo skPropertyInfo = this.GetType().GetProperty(propertyName);
                 
                 if (skPropertyInfo.PropertyType == typeof(string))
@@ -32,12 +31,10 @@ namespace CaptureAndTray.Utils
             }
         }
 
-        public void InvokeSkPropertyChanged(bool value)
+        public void InvokeSkPropertyChanged(bool value, [CallerMemberName] string propertyName = null)
         {
             try
             {
-                string propertyName = this.GetPropertyName();
-
                 System.Reflection.PropertyInfo skPropertyInfo = this.GetType().GetProperty(propertyName);
 
                 if (skPropertyInfo.PropertyType == typeof(bool))
@@ -53,12 +50,10 @@ namespace CaptureAndTray.Utils
             }
         }
 
-        public void InvokeSkPropertyChanged(int value)
+        public void InvokeSkPropertyChanged(int value, [CallerMemberName] string propertyName = null)
         {
             try
             {
-                string propertyName = this.GetPropertyName();
-
                 System.Reflection.PropertyInfo skPropertyInfo = this.GetType().GetProperty(propertyName);
 
                 if (skPropertyInfo.PropertyType == typeof(int))
@@ -84,19 +79,19 @@ namespace CaptureAndTray.Utils
             return AbSettings.G.Sk.GetValue(this.GetPropertyName(), string.Empty);
         }
 
-        public string GetSkValue(string defaultValue)
+        public string GetSkValue(string defaultValue, [CallerMemberName] string propertyName = null)
         {
-            return AbSettings.G.Sk.GetValue(this.GetPropertyName(), defaultValue);
+            return AbSettings.G.Sk.GetValue(propertyName, defaultValue);
         }
 
-        public bool GetSkValue(bool defaultValue)
+        public bool GetSkValue(bool defaultValue, [CallerMemberName] string propertyName = null)
         {
-            return AbSettings.G.Sk.GetValue(this.GetPropertyName(), defaultValue);
+            return AbSettings.G.Sk.GetValue(propertyName, defaultValue);
         }
 
-        public int GetSkValue(int defaultValue)
+        public int GetSkValue(int defaultValue, [CallerMemberName] string propertyName = null)
         {
-            return AbSettings.G.Sk.GetValue(this.GetPropertyName(), defaultValue);
+            return AbSettings.G.Sk.GetValue(propertyName, defaultValue);
         }
     }
 }
