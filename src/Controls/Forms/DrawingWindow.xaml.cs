@@ -39,13 +39,13 @@ namespace CaptureAndTray.Controls.Forms
 
         private float highestScaling = 1.0f;
 
-        private Point windowmouse;
+        private Point cursorPosition;
         private System.Drawing.Bitmap desktopAreaImage;
         private Rectangle srcRect = new Rectangle(0, 0, 20, 20);
         private Rectangle dstRect = new Rectangle(0, 0, 100, 100);
         private System.Drawing.Bitmap LoupeImage = new System.Drawing.Bitmap(100, 100);
-        private int gizmosX = 0;
-        private int gizmosY = 0;
+        private int loupeLeft = 0;
+        private int loupeTop = 0;
 
         [DllImport("gdi32.dll", CharSet = CharSet.Auto)]
         private static extern bool BitBlt(IntPtr hdcDest, int nXDest, int nYDest,
@@ -159,33 +159,33 @@ namespace CaptureAndTray.Controls.Forms
                     }
                 }
 
-                windowmouse = ImageTools.GetCursorPosition();
-                var screen = System.Windows.Forms.Screen.FromPoint(new Point(windowmouse.X, windowmouse.Y));
+                cursorPosition = ImageTools.GetCursorPosition();
+                var screen = System.Windows.Forms.Screen.FromPoint(cursorPosition);
                 DpiHelper.GetDpiScalingForMonitor(screen);
 
-                var moush = windowmouse;
+                var scaledCursorPosition = cursorPosition;
 
-                moush.X = (int)(moush.X / highestScaling);
-                moush.Y = (int)(moush.Y / highestScaling);
+                scaledCursorPosition.X = (int)(scaledCursorPosition.X / highestScaling);
+                scaledCursorPosition.Y = (int)(scaledCursorPosition.Y / highestScaling);
 
-                if (((windowmouse.X < screen.Bounds.Width + screen.Bounds.X)) && (windowmouse.X > screen.Bounds.X))
+                if (((cursorPosition.X < screen.Bounds.Width + screen.Bounds.X)) && (cursorPosition.X > screen.Bounds.X))
                 {
-                    gizmosX = (moush.X + 10);
+                    loupeLeft = (scaledCursorPosition.X + 10);
                 }
 
-                if (((windowmouse.X < screen.Bounds.Width + screen.Bounds.X)) && (windowmouse.X > screen.Bounds.Width + screen.Bounds.X - 100))
+                if (((cursorPosition.X < screen.Bounds.Width + screen.Bounds.X)) && (cursorPosition.X > screen.Bounds.Width + screen.Bounds.X - 100))
                 {
-                    gizmosX = (moush.X - 110);
+                    loupeLeft = (scaledCursorPosition.X - 110);
                 }
 
-                if (((windowmouse.Y < screen.Bounds.Height + screen.Bounds.Y)) && (windowmouse.Y > screen.Bounds.Y))
+                if (((cursorPosition.Y < screen.Bounds.Height + screen.Bounds.Y)) && (cursorPosition.Y > screen.Bounds.Y))
                 {
-                    gizmosY = (moush.Y + 10);
+                    loupeTop = (scaledCursorPosition.Y + 10);
                 }
 
-                if (((windowmouse.Y < screen.Bounds.Height + screen.Bounds.Y)) && (windowmouse.Y > screen.Bounds.Height + screen.Bounds.Y - 100))
+                if (((cursorPosition.Y < screen.Bounds.Height + screen.Bounds.Y)) && (cursorPosition.Y > screen.Bounds.Height + screen.Bounds.Y - 100))
                 {
-                    gizmosY = (moush.Y - 110);
+                    loupeTop = (scaledCursorPosition.Y - 110);
                 }
 
                 if (Monitor.TryEnter(loupelock))
@@ -194,10 +194,10 @@ namespace CaptureAndTray.Controls.Forms
                     {
                         try
                         {
-                            loupeWindow.Left = gizmosX;
-                            loupeWindow.Top = gizmosY;
+                            loupeWindow.Left = loupeLeft;
+                            loupeWindow.Top = loupeTop;
 
-                            desktopAreaImage = ImageTools.CaptureRegion(new Rectangle(windowmouse.X - 10, windowmouse.Y - 10, 20, 20));
+                            desktopAreaImage = ImageTools.CaptureRegion(new Rectangle(cursorPosition.X - 10, cursorPosition.Y - 10, 20, 20));
 
                             DW.Graphics g = DW.Graphics.FromImage(LoupeImage);
 
@@ -264,10 +264,8 @@ namespace CaptureAndTray.Controls.Forms
 
                     TipTextBlock.Text = width + " x " + height;
 
-                    var p = Mouse.GetPosition(this);
-
-                    this.FloatingTip.HorizontalOffset = gizmosX + 20;
-                    this.FloatingTip.VerticalOffset = gizmosY + 125;
+                    this.FloatingTip.HorizontalOffset = loupeLeft + 20;
+                    this.FloatingTip.VerticalOffset = loupeTop + 125;
                 }
             }
             catch (Exception) 
