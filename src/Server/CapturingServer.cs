@@ -80,9 +80,9 @@ namespace CaptureAndTray.Server
                 if (body != null)
                 {
                     var decodedString = HttpUtility.UrlDecode(body);
-                    string dataUrl = decodedString.Split(',')[1].Split('-')[0].Replace(" ", "+");
+                    string base64Data = decodedString.Split(',')[1].Split('-')[0].Replace(" ", "+");
 
-                    byte[] bytes = Convert.FromBase64String(dataUrl);
+                    byte[] bytes = Convert.FromBase64String(base64Data);
 
                     System.Drawing.Image img = (System.Drawing.Bitmap)new System.Drawing.ImageConverter().ConvertFrom(bytes);
 
