@@ -34,7 +34,7 @@ namespace CaptureAndTray.Utils
             get { return C.CameraInstance; }
         }
 
-        public IntPtr hwnd_parent;
+        public IntPtr windowToCapture;
         private static IntPtr _previousHandle = IntPtr.Zero;
         private static IntPtr _previousToLastHandle = IntPtr.Zero;
         private static readonly int CurrentProcessId = System.Diagnostics.Process.GetCurrentProcess().Id;
@@ -144,12 +144,12 @@ namespace CaptureAndTray.Utils
             {
                 return GetForegroundWindow();
             }
-            hwnd_parent = IsWindow(_previousHandle) ? _previousHandle : _previousToLastHandle;
-            keybd_event(0x12, 0, 0, UIntPtr.Zero); // a press of Alt lets SetForegroundWindow bring the window to the front
-            keybd_event(0x12, 0, 2, UIntPtr.Zero);
-            SetForegroundWindow(hwnd_parent);
+            windowToCapture = IsWindow(_previousHandle) ? _previousHandle : _previousToLastHandle;
+            keybd_event((byte)Keys.Menu, 0, 0, UIntPtr.Zero); // a press of Alt lets SetForegroundWindow bring the window to the front
+            keybd_event((byte)Keys.Menu, 0, 2, UIntPtr.Zero);
+            SetForegroundWindow(windowToCapture);
             Thread.Sleep(200);
-            return hwnd_parent;
+            return windowToCapture;
         }
 
         public void RefreshCaptions()
