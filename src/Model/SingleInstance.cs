@@ -17,12 +17,11 @@ namespace CaptureAndTray.Model
 
             EventWaitHandle eventWaitHandle = null;
 
-            string eventName = name;
             bool createdNew = false;
 
             try
             {
-                eventWaitHandle = EventWaitHandle.OpenExisting(eventName);
+                eventWaitHandle = EventWaitHandle.OpenExisting(name);
             }
             catch
             {
@@ -32,7 +31,7 @@ namespace CaptureAndTray.Model
 
             if(createdNew)
             {
-                eventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset, eventName);
+                eventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset, name);
 
                 ThreadPool.RegisterWaitForSingleObject(eventWaitHandle, WaitOrTimerCallback, command, -1, false);
 
